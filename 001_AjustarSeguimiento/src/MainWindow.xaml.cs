@@ -680,7 +680,7 @@ namespace AjustarSeguimiento
 
         }
         /// <summary>
-        /// Tracking of marker 2 with Rectangulo2. It stores the point in slot 2 of AlmacenaPuntos
+        /// Tracking of marker 2 with Rectangulo2. It stores the point in slot 3 of AlmacenaPuntos
         /// and uses the correcto2 indicator.
         /// </summary>
         private void RecDetection2(Image<Gray, Byte> img)
@@ -1438,10 +1438,10 @@ namespace AjustarSeguimiento
         /// <returns>A System.Drawing Bitmap</returns>
         private static System.Drawing.Bitmap ColorImageFrameToBitmap(ColorImageFrame colorFr)
         {
-            // The bitmap is always created at 640x480 with the default 32-bit pixel format. That
-            // format uses 4 bytes per pixel, the same as the Kinect colour bytes.
-            int width = 640;
-            int height = 480;
+            // The bitmap takes the frame's size with the default 32-bit pixel format. That format
+            // uses 4 bytes per pixel, the same as the Kinect colour bytes.
+            int width = colorFr.Width;
+            int height = colorFr.Height;
             System.Drawing.Bitmap bmap = new System.Drawing.Bitmap(width, height);
 
             byte[] pixels = new byte[colorFr.PixelDataLength];
