@@ -492,7 +492,7 @@ namespace AjustarSeguimiento
                 /* Obtengo los puntos del marcador y hallo el punto central */
 
                 //para calcular la x --> (x+despX) proporcional a ((y+despY)*ancho de la imagen kinect)
-                int punto = ((ee.Y + despY + (ee.Width / 2)) * 640) + (ee.X + despX + (ee.Width / 2));
+                int punto = ((ee.Y + despY + (ee.Height / 2)) * 640) + (ee.X + despX + (ee.Width / 2));
 
 
 
@@ -610,7 +610,7 @@ namespace AjustarSeguimiento
             {
                 System.Drawing.Rectangle ee = CvInvoke.cvBoundingRect(contours, 1);
 
-                int punto = ((ee.Y + despY + (ee.Width / 2)) * 640) + (ee.X + despX + (ee.Width / 2));
+                int punto = ((ee.Y + despY + (ee.Height / 2)) * 640) + (ee.X + despX + (ee.Width / 2));
                 if (punto < 640 * 480)
                 {
                     PuntoEnSkeleto =
@@ -701,7 +701,7 @@ namespace AjustarSeguimiento
             {
                 System.Drawing.Rectangle ee = CvInvoke.cvBoundingRect(contours, 1);
 
-                int punto = ((ee.Y + despY + (ee.Width / 2)) * 640) + (ee.X + despX + (ee.Width / 2));
+                int punto = ((ee.Y + despY + (ee.Height / 2)) * 640) + (ee.X + despX + (ee.Width / 2));
                 if (punto < 640 * 480)
                 {
                     PuntoEnSkeleto =
@@ -786,7 +786,7 @@ namespace AjustarSeguimiento
             {
                 System.Drawing.Rectangle ee = CvInvoke.cvBoundingRect(contours, 1);
 
-                int punto = ((ee.Y + despY + (ee.Width / 2)) * 640) + (ee.X + despX + (ee.Width / 2));
+                int punto = ((ee.Y + despY + (ee.Height / 2)) * 640) + (ee.X + despX + (ee.Width / 2));
                 if (punto < 640 * 480)
                 {
                     PuntoEnSkeleto =
