@@ -47,6 +47,10 @@ namespace AjustarSeguimiento
         /// the detection methods read it with index y * 640 + x.
         /// </summary>
         DepthImagePoint[] mappedColorLocations = new DepthImagePoint[640 * 480]; // creamos un array con el mismo numero de elementos que el frame
+        /// <summary>
+        /// One entry per pixel of the 1280x960 colour frame, as the mapping needs.
+        /// </summary>
+        DepthImagePoint[] mapeoColor1280 = new DepthImagePoint[1280 * 960];
         Image<Bgr, byte> ImageFrame = new Image<Bgr, byte>(640, 480);
         Image<Bgr, byte> ImageFrame1 = new Image<Bgr, byte>(640, 480);
         Image<Bgr, byte> ImageFrame2 = new Image<Bgr, byte>(640, 480);
@@ -214,6 +218,10 @@ namespace AjustarSeguimiento
             marcador2.Dispose();
             marcador3.Stop();
             marcador3.Dispose();
+            envio.Stop();
+            envio.Dispose();
+            if (cliente != null)
+                cliente.Close();
 
             if (null != this.sensor)
             {
@@ -236,7 +244,9 @@ namespace AjustarSeguimiento
                     Image<Bgr, byte> img = new Image<Bgr, byte>(1280, 960);
                     img = new Image<Bgr, byte>(imagenbitmap);
 
-                    // Convertir de 1280x960 a 640x480
+                    // Convertir de 1280x960 a 640x480. The ROI left from the last frame is dropped
+                    // first, so the whole frame is resized into the whole image.
+                    ImageFrame.ROI = System.Drawing.Rectangle.Empty;
                     CvInvoke.cvResize(img, ImageFrame, Emgu.CV.CvEnum.INTER.CV_INTER_LINEAR);
 
                             if (seguimiento)
@@ -334,8 +344,11 @@ namespace AjustarSeguimiento
                     depthFrame.CopyDepthImagePixelDataTo(this.depthPixels);
 
                     // This is rebuilt on every depth frame. The mapping therefore follows the
-                    // latest depth data, not the latest colour frame.
-                    sensor.CoordinateMapper.MapColorFrameToDepthFrame(sensor.ColorStream.Format, sensor.DepthStream.Format, this.depthPixels, this.mappedColorLocations);
+                    // latest depth data, not the latest colour frame. The 640x480 table takes every
+                    // other row and column of the 1280x960 one.
+                    sensor.CoordinateMapper.MapColorFrameToDepthFrame(sensor.ColorStream.Format, sensor.DepthStream.Format, this.depthPixels, this.mapeoColor1280);
+                    for (int i = 0; i < 640 * 480; i++)
+                        mappedColorLocations[i] = mapeoColor1280[(i / 640) * 2 * 1280 + (i % 640) * 2];
                 }
             }
         }
@@ -470,9 +483,10 @@ namespace AjustarSeguimiento
             IntPtr storage = CvInvoke.cvCreateMemStorage(0);
             IntPtr contours = new IntPtr();
 
-            // The mask covers only the ROI. The offset (xROI, yROI) moves the contour points back
-            // into full 640x480 frame coordinates, so ee and the depth index are frame-based.
-            int contourCount = CvInvoke.cvFindContours(img1, storage, ref contours, System.Runtime.InteropServices.Marshal.SizeOf(typeof(MCvContour)), RETR_TYPE.CV_RETR_EXTERNAL, CHAIN_APPROX_METHOD.CV_CHAIN_APPROX_SIMPLE, new System.Drawing.Point(xROI, yROI));
+            // The mask covers only the ROI. The offset, the corner of the ROI that the mask was cut
+            // from, moves the contour points back into full 640x480 frame coordinates, so ee and
+            // the depth index are frame-based. xROI and yROI may have moved since that frame.
+            int contourCount = CvInvoke.cvFindContours(img1, storage, ref contours, System.Runtime.InteropServices.Marshal.SizeOf(typeof(MCvContour)), RETR_TYPE.CV_RETR_EXTERNAL, CHAIN_APPROX_METHOD.CV_CHAIN_APPROX_SIMPLE, new System.Drawing.Point(ImageFrame.ROI.X, ImageFrame.ROI.Y));
                 
             numwroi.Text = wROI.ToString();
             numhroi.Text = hROI.ToString();
@@ -482,9 +496,8 @@ namespace AjustarSeguimiento
             Seq<System.Drawing.Point> seqPoint = new Seq<System.Drawing.Point>(contours, null);
             while (seqPoint != null && seqPoint.Ptr.ToInt64() != 0)
             {
-                // The bounding box comes from contours, the head of the list, not from seqPoint.
-                // With several blobs, each pass reads the same first box.
-                System.Drawing.Rectangle ee = CvInvoke.cvBoundingRect(contours, 1);
+                // The bounding box comes from seqPoint, so each pass reads its own blob's box.
+                System.Drawing.Rectangle ee = CvInvoke.cvBoundingRect(seqPoint.Ptr, 1);
 
                 pixelX.Text = (ee.X + (ee.Width / 2)).ToString();
                 pixelY.Text = (ee.Y + (ee.Height / 2)).ToString();
@@ -594,9 +607,9 @@ namespace AjustarSeguimiento
             IntPtr contours = new IntPtr();
 
 
-            // The offset is Rectangulo1's corner, because the mask was built from ImageFrame1
-            // cropped to that rectangle.
-            int contourCount = CvInvoke.cvFindContours(img1, storage, ref contours, System.Runtime.InteropServices.Marshal.SizeOf(typeof(MCvContour)), RETR_TYPE.CV_RETR_EXTERNAL, CHAIN_APPROX_METHOD.CV_CHAIN_APPROX_SIMPLE, new System.Drawing.Point(Rectangulo1.X, Rectangulo1.Y));
+            // The offset is the corner of ImageFrame1's ROI, because the mask was built from
+            // ImageFrame1 cropped to it. Rectangulo1 may have moved since that frame.
+            int contourCount = CvInvoke.cvFindContours(img1, storage, ref contours, System.Runtime.InteropServices.Marshal.SizeOf(typeof(MCvContour)), RETR_TYPE.CV_RETR_EXTERNAL, CHAIN_APPROX_METHOD.CV_CHAIN_APPROX_SIMPLE, new System.Drawing.Point(ImageFrame1.ROI.X, ImageFrame1.ROI.Y));
 
 
 
@@ -608,7 +621,7 @@ namespace AjustarSeguimiento
             Seq<System.Drawing.Point> seqPoint = new Seq<System.Drawing.Point>(contours, null);
             while (seqPoint != null && seqPoint.Ptr.ToInt64() != 0)
             {
-                System.Drawing.Rectangle ee = CvInvoke.cvBoundingRect(contours, 1);
+                System.Drawing.Rectangle ee = CvInvoke.cvBoundingRect(seqPoint.Ptr, 1);
 
                 int punto = ((ee.Y + despY + (ee.Height / 2)) * 640) + (ee.X + despX + (ee.Width / 2));
                 if (punto < 640 * 480)
@@ -692,14 +705,14 @@ namespace AjustarSeguimiento
             IntPtr contours = new IntPtr();
 
 
-            int contourCount = CvInvoke.cvFindContours(img1, storage, ref contours, System.Runtime.InteropServices.Marshal.SizeOf(typeof(MCvContour)), RETR_TYPE.CV_RETR_EXTERNAL, CHAIN_APPROX_METHOD.CV_CHAIN_APPROX_SIMPLE, new System.Drawing.Point(Rectangulo2.X, Rectangulo2.Y));
+            int contourCount = CvInvoke.cvFindContours(img1, storage, ref contours, System.Runtime.InteropServices.Marshal.SizeOf(typeof(MCvContour)), RETR_TYPE.CV_RETR_EXTERNAL, CHAIN_APPROX_METHOD.CV_CHAIN_APPROX_SIMPLE, new System.Drawing.Point(ImageFrame2.ROI.X, ImageFrame2.ROI.Y));
 
 
 
             Seq<System.Drawing.Point> seqPoint = new Seq<System.Drawing.Point>(contours, null);
             while (seqPoint != null && seqPoint.Ptr.ToInt64() != 0)
             {
-                System.Drawing.Rectangle ee = CvInvoke.cvBoundingRect(contours, 1);
+                System.Drawing.Rectangle ee = CvInvoke.cvBoundingRect(seqPoint.Ptr, 1);
 
                 int punto = ((ee.Y + despY + (ee.Height / 2)) * 640) + (ee.X + despX + (ee.Width / 2));
                 if (punto < 640 * 480)
@@ -777,14 +790,14 @@ namespace AjustarSeguimiento
             IntPtr contours = new IntPtr();
 
 
-            int contourCount = CvInvoke.cvFindContours(img1, storage, ref contours, System.Runtime.InteropServices.Marshal.SizeOf(typeof(MCvContour)), RETR_TYPE.CV_RETR_EXTERNAL, CHAIN_APPROX_METHOD.CV_CHAIN_APPROX_SIMPLE, new System.Drawing.Point(Rectangulo3.X, Rectangulo3.Y));
+            int contourCount = CvInvoke.cvFindContours(img1, storage, ref contours, System.Runtime.InteropServices.Marshal.SizeOf(typeof(MCvContour)), RETR_TYPE.CV_RETR_EXTERNAL, CHAIN_APPROX_METHOD.CV_CHAIN_APPROX_SIMPLE, new System.Drawing.Point(ImageFrame3.ROI.X, ImageFrame3.ROI.Y));
 
 
 
             Seq<System.Drawing.Point> seqPoint = new Seq<System.Drawing.Point>(contours, null);
             while (seqPoint != null && seqPoint.Ptr.ToInt64() != 0)
             {
-                System.Drawing.Rectangle ee = CvInvoke.cvBoundingRect(contours, 1);
+                System.Drawing.Rectangle ee = CvInvoke.cvBoundingRect(seqPoint.Ptr, 1);
 
                 int punto = ((ee.Y + despY + (ee.Height / 2)) * 640) + (ee.X + despX + (ee.Width / 2));
                 if (punto < 640 * 480)
@@ -865,7 +878,9 @@ namespace AjustarSeguimiento
             string ip = "localhost";
 
             // Connects to a TCP server on the same machine, port 13000. The send timer only starts
-            // after the connection succeeds.
+            // after the connection succeeds. A connection from an earlier click is closed first.
+            if (cliente != null)
+                cliente.Close();
             cliente = new TcpClient(ip, port);
             stream = cliente.GetStream();
 
@@ -947,7 +962,7 @@ namespace AjustarSeguimiento
             yROI = 220;
             // The size codes 1 to 5 set the window to 60x45, 80x60, 100x75, 120x90 or 140x105,
             // always 4:3. Only code 5 also resizes the three tracking rectangles.
-            switch (Convert.ToInt32(rt.Text))
+            switch (int.TryParse(rt.Text, out int tamano) ? tamano : 0)
             {
                 case 1:
                     wROI = 60;
@@ -991,7 +1006,7 @@ namespace AjustarSeguimiento
             }
             // The search-step codes 1 to 7 map to 8x6, 16x12, 24x18, 40x30, 80x60, 120x90 and
             // 160x120 pixels.
-            switch (Convert.ToInt32(rb.Text))
+            switch (int.TryParse(rb.Text, out int busqueda) ? busqueda : 0)
             {
                 case 1:
                     bwROI = 8;
@@ -1026,7 +1041,7 @@ namespace AjustarSeguimiento
                     break;
             }
             // The focus-step codes use the same table as the search step.
-            switch (Convert.ToInt32(rf.Text))
+            switch (int.TryParse(rf.Text, out int foco) ? foco : 0)
             {
                 case 1:
                     fwROI = 8;
@@ -1237,8 +1252,8 @@ namespace AjustarSeguimiento
 
             }
 
-            // The file is opened in append mode. The loader reads only the first line of the file.
-            using (StreamWriter archivoW = new StreamWriter(rutaColores, true))
+            // The file is overwritten, because the loader reads only its first line.
+            using (StreamWriter archivoW = new StreamWriter(rutaColores, false))
             {
                 archivoW.WriteLine(cadena);
             }

@@ -28,7 +28,7 @@ namespace ConfOperaciones
         private string duracionAct;
         /// <summary>
         /// Holds the file's lines after the header at their own line index, so slot 0 is never
-        /// used. A file longer than 2000 lines overflows the array and makes loading fail.
+        /// used. Loading doubles the array when a file is longer than it.
         /// </summary>
         private string[] SRActividad = new string[2000];
         /// <summary>
@@ -80,6 +80,8 @@ namespace ConfOperaciones
                 }
                 catch (Exception ex)
                 {
+                    // The half-loaded file is no longer a target, so saving cannot drop its lines.
+                    nombreActividad = null;
                     System.Windows.Forms.MessageBox.Show("Error: Could not read file from disk. Original error: " + ex.Message);
                 }
             }
@@ -164,11 +166,11 @@ namespace ConfOperaciones
                                 case 2: SeleccionPrecisionOrientacion.SelectedIndex = 2; break;
                                 case 3: SeleccionPrecisionOrientacion.SelectedIndex = 3; break;
                             }
-                            // The text boxes show the values in the current culture's format.
-                            // Saving writes that text back unchanged.
-                            despHerrx.Text = desplazamientoHerr[0].ToString();
-                            despHerry.Text = desplazamientoHerr[1].ToString();
-                            despHerrz.Text = desplazamientoHerr[2].ToString();
+                            // The text boxes show the values in the file's es-ES format, since
+                            // saving writes that text back unchanged.
+                            despHerrx.Text = desplazamientoHerr[0].ToString(new CultureInfo("es-ES"));
+                            despHerry.Text = desplazamientoHerr[1].ToString(new CultureInfo("es-ES"));
+                            despHerrz.Text = desplazamientoHerr[2].ToString(new CultureInfo("es-ES"));
 
                             switch (exactitudAct)
                             {
@@ -183,22 +185,24 @@ namespace ConfOperaciones
                                 case 1: SeleccionForma.SelectedIndex = 1; break;
                                 case 2: SeleccionForma.SelectedIndex = 2; break;
                             }
-                            EscalaEfecx.Text = escalaEfector[0].ToString();
-                            EscalaEfecy.Text = escalaEfector[1].ToString();
-                            EscalaEfecz.Text = escalaEfector[2].ToString();
+                            EscalaEfecx.Text = escalaEfector[0].ToString(new CultureInfo("es-ES"));
+                            EscalaEfecy.Text = escalaEfector[1].ToString(new CultureInfo("es-ES"));
+                            EscalaEfecz.Text = escalaEfector[2].ToString(new CultureInfo("es-ES"));
                             Comentarios.Text = ComentariosAct;
                             fechaCreacion.Text = fechaAct;
                             Duracion.Text = duracionAct;
-                            PosicionCamarax.Text = posCamara[0].ToString();
-                            PosicionCamaray.Text = posCamara[1].ToString();
-                            PosicionCamaraz.Text = posCamara[2].ToString();
-                            OrientacionCamarax.Text = oriCamara[0].ToString();
-                            OrientacionCamaray.Text = oriCamara[1].ToString();
-                            OrientacionCamaraz.Text = oriCamara[2].ToString();
+                            PosicionCamarax.Text = posCamara[0].ToString(new CultureInfo("es-ES"));
+                            PosicionCamaray.Text = posCamara[1].ToString(new CultureInfo("es-ES"));
+                            PosicionCamaraz.Text = posCamara[2].ToString(new CultureInfo("es-ES"));
+                            OrientacionCamarax.Text = oriCamara[0].ToString(new CultureInfo("es-ES"));
+                            OrientacionCamaray.Text = oriCamara[1].ToString(new CultureInfo("es-ES"));
+                            OrientacionCamaraz.Text = oriCamara[2].ToString(new CultureInfo("es-ES"));
 
                     }
                     else
                     {
+                        if (contarSR == SRActividad.Length)
+                            Array.Resize(ref SRActividad, SRActividad.Length * 2);
                         SRActividad[contarSR] = linea;
                     }
                     contarSR++;
@@ -243,10 +247,10 @@ namespace ConfOperaciones
 
         private void GuardarPropiedades_Click(object sender, RoutedEventArgs e)
         {
-            // Fields are joined without escaping, so a ';' typed into a text box shifts every
-            // later field on the next load. A combo box with no selection writes "-1".
-            Propiedades = NombreActividad.Text + ";" + nombreHerramienta.SelectedIndex.ToString() + ";" + despHerrx.Text + ";" + despHerry.Text + ";" + despHerrz.Text + ";" + SeleccionExactitud.SelectedIndex.ToString() + ";" +
-                SeleccionForma.SelectedIndex.ToString() + ";" + EscalaEfecx.Text + ";" + EscalaEfecy.Text + ";" + EscalaEfecz.Text + ";" + Comentarios.Text + ";" + fechaCreacion.Text + ";" + Duracion.Text + ";" +
+            // A ';' typed into the name, comments, date or duration box becomes ',', so it cannot
+            // shift the later fields on the next load. A combo box with no selection writes "-1".
+            Propiedades = NombreActividad.Text.Replace(";", ",") + ";" + nombreHerramienta.SelectedIndex.ToString() + ";" + despHerrx.Text + ";" + despHerry.Text + ";" + despHerrz.Text + ";" + SeleccionExactitud.SelectedIndex.ToString() + ";" +
+                SeleccionForma.SelectedIndex.ToString() + ";" + EscalaEfecx.Text + ";" + EscalaEfecy.Text + ";" + EscalaEfecz.Text + ";" + Comentarios.Text.Replace(";", ",") + ";" + fechaCreacion.Text.Replace(";", ",") + ";" + Duracion.Text.Replace(";", ",") + ";" +
                 PosicionCamarax.Text + ";" + PosicionCamaray.Text + ";" + PosicionCamaraz.Text + ";" + OrientacionCamarax.Text + ";" + OrientacionCamaray.Text + ";" + OrientacionCamaraz.Text + ";"
                 + SeleccionPrecisionPosicion.SelectedIndex.ToString() + ";"+SeleccionPrecisionOrientacion.SelectedIndex.ToString()+";";
 

@@ -51,8 +51,8 @@ namespace EscribirCoord
         private void iniciarClick(object sender, RoutedEventArgs e)
         {
 
-            // Clears using the current accion count before it is reset to 0, so the previous
-            // session's slots are zeroed.
+            // Clears every action slot before accion is reset to 0, so no slot of the previous
+            // session is left.
             limpiarAcciones();
 
             accion = 0;
@@ -74,8 +74,9 @@ namespace EscribirCoord
         private void ComprobarClick(object sender, RoutedEventArgs e)
         {
 
-            // Later presses keep the incremented accion, stepping through the actions one by one.
-            if (primero == 0)
+            // Later presses keep the incremented accion, stepping through the actions one by one,
+            // and start again at action 0 after the last slot.
+            if (primero == 0 || accion == Global.Puntosxyz.GetLength(1))
             {
                 primero = 1;
                 accion = 0;
@@ -145,13 +146,14 @@ namespace EscribirCoord
                 contarclick = 0;
             }
 
-            if (manoizqclick == 1 && contarclick == 0)
+            // Pinches past the last action slot are not saved.
+            if (manoizqclick == 1 && contarclick == 0 && accion < Global.Puntosxyz.GetLength(1))
             {
                 contarclick = 1;
                 guardarOperacion(modo,accion,0);
                 accion++;
             }
-            if (manoizqclick == 2 && contarclick == 0)
+            if (manoizqclick == 2 && contarclick == 0 && accion < Global.Puntosxyz.GetLength(1))
             {
                 contarclick = 1;
                 guardarOperacion(modo,accion,1);
@@ -166,13 +168,14 @@ namespace EscribirCoord
         {
 
             System.DateTime tiempo = System.DateTime.Now;
-
+            // One copy of the tokens, so x, y and z come from the same message.
+            String[] tokens = MiClase.MiVariable;
 
             // Coordinates are parsed from the integer part only, because the split on '.' drops
             // the decimals.
-            Global.SetValue(modo, num_accion, 0, Int32.Parse(MiClase.MiVariable[1])); // Guardamos las coordenadas x
-            Global.SetValue(modo, num_accion, 1, Int32.Parse(MiClase.MiVariable[5])); // y
-            Global.SetValue(modo, num_accion, 2, Int32.Parse(MiClase.MiVariable[3])); // z
+            Global.SetValue(modo, num_accion, 0, Int32.Parse(tokens[1])); // Guardamos las coordenadas x
+            Global.SetValue(modo, num_accion, 1, Int32.Parse(tokens[5])); // y
+            Global.SetValue(modo, num_accion, 2, Int32.Parse(tokens[3])); // z
             // Click type 0 means a single click and 1 means a double click.
             Global.SetValue(modo, num_accion, 3, tipo); // tipo 0->1 click , tipo 1->2 click
 
@@ -327,7 +330,7 @@ namespace EscribirCoord
         {
 
             // Only fields 0-3 are cleared, so timestamps from the previous session remain.
-            for (int i = 0; i <= accion; i++)
+            for (int i = 0; i < Global.Puntosxyz.GetLength(1); i++)
             {
                 for (int j = 0; j <= 3; j++)
                 {

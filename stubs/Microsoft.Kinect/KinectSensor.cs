@@ -108,13 +108,15 @@ namespace Microsoft.Kinect
         private const float FocalLength = 571.4f;
 
         /// <summary>
-        /// Each mapped point takes the depth pixel at the same place.
+        /// One point for each pixel of the 1280x960 colour frame: each takes the depth pixel at
+        /// the same place in the 640x480 depth image.
         /// </summary>
         public void MapColorFrameToDepthFrame(ColorImageFormat colorImageFormat, DepthImageFormat depthImageFormat, DepthImagePixel[] depthPixels, DepthImagePoint[] depthPoints)
         {
-            for (int i = 0; i < depthPoints.Length && i < depthPixels.Length; i++)
+            for (int i = 0; i < depthPoints.Length; i++)
             {
-                depthPoints[i] = new DepthImagePoint { X = i % 640, Y = i / 640, Depth = depthPixels[i].Depth };
+                int x = i % 1280 / 2, y = i / 1280 / 2;
+                depthPoints[i] = new DepthImagePoint { X = x, Y = y, Depth = depthPixels[y * 640 + x].Depth };
             }
         }
 
