@@ -5,7 +5,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Forms;
-using System.IO;
 
 
 
@@ -95,8 +94,6 @@ namespace ConfOperaciones
                 String linea;
                 string[] datos;
                 char[] delimitador;
-
-                linea = null;
 
                 linea = sr.ReadLine();
 
