@@ -241,8 +241,7 @@ namespace AjustarSeguimiento
                 {
                     System.Drawing.Bitmap imagenbitmap = ColorImageFrameToBitmap(colorFrame);
 
-                    Image<Bgr, byte> img = new Image<Bgr, byte>(1280, 960);
-                    img = new Image<Bgr, byte>(imagenbitmap);
+                    Image<Bgr, byte> img = new Image<Bgr, byte>(imagenbitmap);
 
                     // Convertir de 1280x960 a 640x480. The ROI left from the last frame is dropped
                     // first, so the whole frame is resized into the whole image.
@@ -486,7 +485,7 @@ namespace AjustarSeguimiento
             // The mask covers only the ROI. The offset, the corner of the ROI that the mask was cut
             // from, moves the contour points back into full 640x480 frame coordinates, so ee and
             // the depth index are frame-based. xROI and yROI may have moved since that frame.
-            int contourCount = CvInvoke.cvFindContours(img1, storage, ref contours, System.Runtime.InteropServices.Marshal.SizeOf(typeof(MCvContour)), RETR_TYPE.CV_RETR_EXTERNAL, CHAIN_APPROX_METHOD.CV_CHAIN_APPROX_SIMPLE, new System.Drawing.Point(ImageFrame.ROI.X, ImageFrame.ROI.Y));
+            CvInvoke.cvFindContours(img1, storage, ref contours, System.Runtime.InteropServices.Marshal.SizeOf(typeof(MCvContour)), RETR_TYPE.CV_RETR_EXTERNAL, CHAIN_APPROX_METHOD.CV_CHAIN_APPROX_SIMPLE, new System.Drawing.Point(ImageFrame.ROI.X, ImageFrame.ROI.Y));
                 
             numwroi.Text = wROI.ToString();
             numhroi.Text = hROI.ToString();
@@ -518,7 +517,6 @@ namespace AjustarSeguimiento
                     // coordinates as they were.
                     if (KinectSensor.IsKnownPoint(PuntoEnSkeleto))
                     {
-                        float valorZ = 1.34f - PuntoEnSkeleto.Z;
                         puntoX.Text = PuntoEnSkeleto.X.ToString();
                         puntoY.Text = PuntoEnSkeleto.Y.ToString();
                         puntoZ.Text = PuntoEnSkeleto.Z.ToString();
@@ -609,7 +607,7 @@ namespace AjustarSeguimiento
 
             // The offset is the corner of ImageFrame1's ROI, because the mask was built from
             // ImageFrame1 cropped to it. Rectangulo1 may have moved since that frame.
-            int contourCount = CvInvoke.cvFindContours(img1, storage, ref contours, System.Runtime.InteropServices.Marshal.SizeOf(typeof(MCvContour)), RETR_TYPE.CV_RETR_EXTERNAL, CHAIN_APPROX_METHOD.CV_CHAIN_APPROX_SIMPLE, new System.Drawing.Point(ImageFrame1.ROI.X, ImageFrame1.ROI.Y));
+            CvInvoke.cvFindContours(img1, storage, ref contours, System.Runtime.InteropServices.Marshal.SizeOf(typeof(MCvContour)), RETR_TYPE.CV_RETR_EXTERNAL, CHAIN_APPROX_METHOD.CV_CHAIN_APPROX_SIMPLE, new System.Drawing.Point(ImageFrame1.ROI.X, ImageFrame1.ROI.Y));
 
 
 
@@ -705,7 +703,7 @@ namespace AjustarSeguimiento
             IntPtr contours = new IntPtr();
 
 
-            int contourCount = CvInvoke.cvFindContours(img1, storage, ref contours, System.Runtime.InteropServices.Marshal.SizeOf(typeof(MCvContour)), RETR_TYPE.CV_RETR_EXTERNAL, CHAIN_APPROX_METHOD.CV_CHAIN_APPROX_SIMPLE, new System.Drawing.Point(ImageFrame2.ROI.X, ImageFrame2.ROI.Y));
+            CvInvoke.cvFindContours(img1, storage, ref contours, System.Runtime.InteropServices.Marshal.SizeOf(typeof(MCvContour)), RETR_TYPE.CV_RETR_EXTERNAL, CHAIN_APPROX_METHOD.CV_CHAIN_APPROX_SIMPLE, new System.Drawing.Point(ImageFrame2.ROI.X, ImageFrame2.ROI.Y));
 
 
 
@@ -790,7 +788,7 @@ namespace AjustarSeguimiento
             IntPtr contours = new IntPtr();
 
 
-            int contourCount = CvInvoke.cvFindContours(img1, storage, ref contours, System.Runtime.InteropServices.Marshal.SizeOf(typeof(MCvContour)), RETR_TYPE.CV_RETR_EXTERNAL, CHAIN_APPROX_METHOD.CV_CHAIN_APPROX_SIMPLE, new System.Drawing.Point(ImageFrame3.ROI.X, ImageFrame3.ROI.Y));
+            CvInvoke.cvFindContours(img1, storage, ref contours, System.Runtime.InteropServices.Marshal.SizeOf(typeof(MCvContour)), RETR_TYPE.CV_RETR_EXTERNAL, CHAIN_APPROX_METHOD.CV_CHAIN_APPROX_SIMPLE, new System.Drawing.Point(ImageFrame3.ROI.X, ImageFrame3.ROI.Y));
 
 
 
@@ -1330,10 +1328,9 @@ namespace AjustarSeguimiento
 
         private void IniciarGrabacion_Click(object sender, RoutedEventArgs e)
         {
-            string nombreArchivoT = nombreArchivo.Text;
             // The file name comes straight from the text box. Starting a new recording with an
             // existing name appends another header to that file.
-            rutaTrayectoria = "C:\\Proyecto\\Record\\trayectorias\\" + nombreArchivoT + ".txt";
+            rutaTrayectoria = "C:\\Proyecto\\Record\\trayectorias\\" + nombreArchivo.Text + ".txt";
             string cabecera = "MX;MY;MSkX;MSkY;MSkZ";
             using (StreamWriter archivoW = new StreamWriter(rutaTrayectoria, true))
             {
