@@ -105,7 +105,7 @@ namespace AjustarSeguimiento
         /// While false, the slider handlers do not write to ValMar. This lets slider values be
         /// loaded from ValMar without writing half-loaded values back.
         /// </summary>
-        private bool chValMac = true;
+        private bool escribirValMar = true;
         /// <summary>
         /// Display slot for each image: 0 = ImagenPrincipal, 1 = ImagenSecundaria1, 2 =
         /// ImagenSecundaria2. The "A principal" buttons swap these values.
@@ -483,8 +483,8 @@ namespace AjustarSeguimiento
             IntPtr contours = new IntPtr();
 
             // The mask covers only the ROI. The offset, the corner of the ROI that the mask was cut
-            // from, moves the contour points back into full 640x480 frame coordinates, so ee and
-            // the depth index are frame-based. xROI and yROI may have moved since that frame.
+            // from, moves the contour points back into full 640x480 frame coordinates, so recuadro
+            // and the depth index are frame-based. xROI and yROI may have moved since that frame.
             CvInvoke.cvFindContours(img1, storage, ref contours, System.Runtime.InteropServices.Marshal.SizeOf(typeof(MCvContour)), RETR_TYPE.CV_RETR_EXTERNAL, CHAIN_APPROX_METHOD.CV_CHAIN_APPROX_SIMPLE, new System.Drawing.Point(ImageFrame.ROI.X, ImageFrame.ROI.Y));
                 
             numwroi.Text = wROI.ToString();
@@ -496,15 +496,15 @@ namespace AjustarSeguimiento
             while (seqPoint != null && seqPoint.Ptr.ToInt64() != 0)
             {
                 // The bounding box comes from seqPoint, so each pass reads its own blob's box.
-                System.Drawing.Rectangle ee = CvInvoke.cvBoundingRect(seqPoint.Ptr, 1);
+                System.Drawing.Rectangle recuadro = CvInvoke.cvBoundingRect(seqPoint.Ptr, 1);
 
-                pixelX.Text = (ee.X + (ee.Width / 2)).ToString();
-                pixelY.Text = (ee.Y + (ee.Height / 2)).ToString();
+                pixelX.Text = (recuadro.X + (recuadro.Width / 2)).ToString();
+                pixelY.Text = (recuadro.Y + (recuadro.Height / 2)).ToString();
 
                 /* Obtengo los puntos del marcador y hallo el punto central */
 
                 //para calcular la x --> (x+despX) proporcional a ((y+despY)*ancho de la imagen kinect)
-                int punto = ((ee.Y + despY + (ee.Height / 2)) * 640) + (ee.X + despX + (ee.Width / 2));
+                int punto = ((recuadro.Y + despY + (recuadro.Height / 2)) * 640) + (recuadro.X + despX + (recuadro.Width / 2));
 
 
 
@@ -527,7 +527,7 @@ namespace AjustarSeguimiento
                         // pixel X; pixel Y; skeleton X; Y; Z. The skeleton values are taken from
                         // the text boxes, so they repeat the last known point when the current one
                         // is unknown.
-                        string cadena = (ee.X+(ee.Width/2)).ToString() + ";" + (ee.Y+(ee.Height/2)).ToString() + ";" + puntoX.Text + ";" + puntoY.Text + ";" + puntoZ.Text;
+                        string cadena = (recuadro.X+(recuadro.Width/2)).ToString() + ";" + (recuadro.Y+(recuadro.Height/2)).ToString() + ";" + puntoX.Text + ";" + puntoY.Text + ";" + puntoZ.Text;
                         // The file is opened in append mode and closed once per detection. This
                         // keeps each line on disk even if the program stops.
                         using (StreamWriter archivoW = new StreamWriter(rutaTrayectoria,true))
@@ -539,13 +539,13 @@ namespace AjustarSeguimiento
 
                     // The window is re-centred on the blob centre and clamped at 0 on the left and
                     // top. For example, a centre x of 310 with wROI = 100 gives xROI = 260.
-                    if (ee.X + (ee.Width / 2) - (wROI / 2) >= 0)
-                        xROI = ee.X + (ee.Width / 2) - (wROI / 2);
+                    if (recuadro.X + (recuadro.Width / 2) - (wROI / 2) >= 0)
+                        xROI = recuadro.X + (recuadro.Width / 2) - (wROI / 2);
                     else
                         xROI = 0;
 
-                    if (ee.Y + (ee.Height / 2) - (hROI / 2) >= 0)
-                        yROI = ee.Y + (ee.Height / 2) - (hROI / 2);
+                    if (recuadro.Y + (recuadro.Height / 2) - (hROI / 2) >= 0)
+                        yROI = recuadro.Y + (recuadro.Height / 2) - (hROI / 2);
                     else
                         yROI = 0;
 
@@ -619,9 +619,9 @@ namespace AjustarSeguimiento
             Seq<System.Drawing.Point> seqPoint = new Seq<System.Drawing.Point>(contours, null);
             while (seqPoint != null && seqPoint.Ptr.ToInt64() != 0)
             {
-                System.Drawing.Rectangle ee = CvInvoke.cvBoundingRect(seqPoint.Ptr, 1);
+                System.Drawing.Rectangle recuadro = CvInvoke.cvBoundingRect(seqPoint.Ptr, 1);
 
-                int punto = ((ee.Y + despY + (ee.Height / 2)) * 640) + (ee.X + despX + (ee.Width / 2));
+                int punto = ((recuadro.Y + despY + (recuadro.Height / 2)) * 640) + (recuadro.X + despX + (recuadro.Width / 2));
                 if (punto < 640 * 480)
                 {
                     PuntoEnSkeleto =
@@ -639,13 +639,13 @@ namespace AjustarSeguimiento
 
                     }
 
-                    if (ee.X + (ee.Width / 2) - (Rectangulo1.Width / 2) >= 0)
-                        Rectangulo1.X = ee.X + (ee.Width / 2) - (Rectangulo1.Width / 2);
+                    if (recuadro.X + (recuadro.Width / 2) - (Rectangulo1.Width / 2) >= 0)
+                        Rectangulo1.X = recuadro.X + (recuadro.Width / 2) - (Rectangulo1.Width / 2);
                     else
                         Rectangulo1.X = 0;
 
-                    if (ee.Y + (ee.Height / 2) - (Rectangulo1.Height / 2) >= 0)
-                        Rectangulo1.Y = ee.Y + (ee.Height / 2) - (Rectangulo1.Height / 2);
+                    if (recuadro.Y + (recuadro.Height / 2) - (Rectangulo1.Height / 2) >= 0)
+                        Rectangulo1.Y = recuadro.Y + (recuadro.Height / 2) - (Rectangulo1.Height / 2);
                     else
                         Rectangulo1.Y = 0;
 
@@ -710,9 +710,9 @@ namespace AjustarSeguimiento
             Seq<System.Drawing.Point> seqPoint = new Seq<System.Drawing.Point>(contours, null);
             while (seqPoint != null && seqPoint.Ptr.ToInt64() != 0)
             {
-                System.Drawing.Rectangle ee = CvInvoke.cvBoundingRect(seqPoint.Ptr, 1);
+                System.Drawing.Rectangle recuadro = CvInvoke.cvBoundingRect(seqPoint.Ptr, 1);
 
-                int punto = ((ee.Y + despY + (ee.Height / 2)) * 640) + (ee.X + despX + (ee.Width / 2));
+                int punto = ((recuadro.Y + despY + (recuadro.Height / 2)) * 640) + (recuadro.X + despX + (recuadro.Width / 2));
                 if (punto < 640 * 480)
                 {
                     PuntoEnSkeleto =
@@ -728,13 +728,13 @@ namespace AjustarSeguimiento
 
                     }
 
-                    if (ee.X + (ee.Width / 2) - (Rectangulo2.Width / 2) >= 0)
-                        Rectangulo2.X = ee.X + (ee.Width / 2) - (Rectangulo2.Width / 2);
+                    if (recuadro.X + (recuadro.Width / 2) - (Rectangulo2.Width / 2) >= 0)
+                        Rectangulo2.X = recuadro.X + (recuadro.Width / 2) - (Rectangulo2.Width / 2);
                     else
                         Rectangulo2.X = 0;
 
-                    if (ee.Y + (ee.Height / 2) - (Rectangulo2.Height / 2) >= 0)
-                        Rectangulo2.Y = ee.Y + (ee.Height / 2) - (Rectangulo2.Height / 2);
+                    if (recuadro.Y + (recuadro.Height / 2) - (Rectangulo2.Height / 2) >= 0)
+                        Rectangulo2.Y = recuadro.Y + (recuadro.Height / 2) - (Rectangulo2.Height / 2);
                     else
                         Rectangulo2.Y = 0;
 
@@ -795,9 +795,9 @@ namespace AjustarSeguimiento
             Seq<System.Drawing.Point> seqPoint = new Seq<System.Drawing.Point>(contours, null);
             while (seqPoint != null && seqPoint.Ptr.ToInt64() != 0)
             {
-                System.Drawing.Rectangle ee = CvInvoke.cvBoundingRect(seqPoint.Ptr, 1);
+                System.Drawing.Rectangle recuadro = CvInvoke.cvBoundingRect(seqPoint.Ptr, 1);
 
-                int punto = ((ee.Y + despY + (ee.Height / 2)) * 640) + (ee.X + despX + (ee.Width / 2));
+                int punto = ((recuadro.Y + despY + (recuadro.Height / 2)) * 640) + (recuadro.X + despX + (recuadro.Width / 2));
                 if (punto < 640 * 480)
                 {
                     PuntoEnSkeleto =
@@ -813,13 +813,13 @@ namespace AjustarSeguimiento
 
                     }
 
-                    if (ee.X + (ee.Width / 2) - (Rectangulo3.Width / 2) >= 0)
-                        Rectangulo3.X = ee.X + (ee.Width / 2) - (Rectangulo3.Width / 2);
+                    if (recuadro.X + (recuadro.Width / 2) - (Rectangulo3.Width / 2) >= 0)
+                        Rectangulo3.X = recuadro.X + (recuadro.Width / 2) - (Rectangulo3.Width / 2);
                     else
                         Rectangulo3.X = 0;
 
-                    if (ee.Y + (ee.Height / 2) - (Rectangulo3.Height / 2) >= 0)
-                        Rectangulo3.Y = ee.Y + (ee.Height / 2) - (Rectangulo3.Height / 2);
+                    if (recuadro.Y + (recuadro.Height / 2) - (Rectangulo3.Height / 2) >= 0)
+                        Rectangulo3.Y = recuadro.Y + (recuadro.Height / 2) - (Rectangulo3.Height / 2);
                     else
                         Rectangulo3.Y = 0;
 
@@ -1078,7 +1078,7 @@ namespace AjustarSeguimiento
 
         private void trackBar_Lo_ValueChanged(object sender, EventArgs e)
         {
-            if (chValMac)
+            if (escribirValMar)
             {
                 // The max is pushed to min + 1 because the upper bound is exclusive in the range
                 // test. Equal limits would give an empty mask.
@@ -1095,7 +1095,7 @@ namespace AjustarSeguimiento
         {
             lock (MarcLock)
             {
-                if (chValMac)
+                if (escribirValMar)
                 {
                     // Moving a max down drags the min to the same value.
                     if (slHH.Value <= slHL.Value) slHL.Value = slHH.Value;
@@ -1119,14 +1119,14 @@ namespace AjustarSeguimiento
             MaAct   = 1;
             lock (MarcLock)
             { 
-            // The slider changes here fire the ValueChanged handlers. chValMac stops them from
-            // overwriting rows with partly loaded values.
-            chValMac = false;
+            // The slider changes here fire the ValueChanged handlers. escribirValMar stops them
+            // from overwriting rows with partly loaded values.
+            escribirValMar = false;
             slHL.Value = ValMar[MaAct, 0];
             slHH.Value = ValMar[MaAct, 1];
             slSL.Value = ValMar[MaAct, 2];
             slSH.Value = ValMar[MaAct, 3];
-            chValMac = true;
+            escribirValMar = true;
             }
         }
         private void SeleccionarMarcador2_Click(object sender, RoutedEventArgs e)
@@ -1137,12 +1137,12 @@ namespace AjustarSeguimiento
             MaAct = 2;
             lock (MarcLock)
             {
-                chValMac = false;
+                escribirValMar = false;
                 slHL.Value = ValMar[MaAct, 0];
                 slHH.Value = ValMar[MaAct, 1];
                 slSL.Value = ValMar[MaAct, 2];
                 slSH.Value = ValMar[MaAct, 3];
-                chValMac = true;
+                escribirValMar = true;
             }
         }
         private void SeleccionarMarcador3_Click(object sender, RoutedEventArgs e)
@@ -1153,12 +1153,12 @@ namespace AjustarSeguimiento
             MaAct = 3;
              lock (MarcLock)
             {
-                chValMac = false;
+                escribirValMar = false;
                 slHL.Value = ValMar[MaAct, 0];
                 slHH.Value = ValMar[MaAct, 1];
                 slSL.Value = ValMar[MaAct, 2];
                 slSH.Value = ValMar[MaAct, 3];
-                chValMac = true;
+                escribirValMar = true;
             }
         }
 
