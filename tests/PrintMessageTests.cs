@@ -21,15 +21,15 @@ namespace Pruebas
         [Fact]
         public void GuardaLaPinzaTroceadaYLaBienvenida()
         {
-            MiClase.MiVariable = null;
+            MiClase.PinzaTroceada = null;
             using (Servidor servidor = new Servidor())
             {
                 servidor.Enviar(Bienvenida);
                 servidor.Enviar(Pinza);
 
-                Esperar(() => MiClase.MiVariable != null);
-                Assert.Equal(Pinza.Split(' ', '.'), MiClase.MiVariable);
-                Assert.Equal(Bienvenida, MiClase.MiVariable2);
+                Esperar(() => MiClase.PinzaTroceada != null);
+                Assert.Equal(Pinza.Split(' ', '.'), MiClase.PinzaTroceada);
+                Assert.Equal(Bienvenida, MiClase.MensajeBienvenida);
             }
         }
 
@@ -37,14 +37,14 @@ namespace Pruebas
         public void OtroMensajeNoCambiaLaPinza()
         {
             string[] anterior = { "PINCH", "1" };
-            MiClase.MiVariable = anterior;
+            MiClase.PinzaTroceada = anterior;
             using (Servidor servidor = new Servidor())
             {
                 servidor.Enviar("POSE 1.5 2.5 3.5");
                 servidor.Enviar("WELCOME fin");
 
-                Esperar(() => MiClase.MiVariable2 == "WELCOME fin");
-                Assert.Same(anterior, MiClase.MiVariable);
+                Esperar(() => MiClase.MensajeBienvenida == "WELCOME fin");
+                Assert.Same(anterior, MiClase.PinzaTroceada);
             }
         }
 

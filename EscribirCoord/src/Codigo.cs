@@ -32,13 +32,13 @@ namespace EscribirCoord
                 String keypoints = message.Serialize();
                 String[] cadena = keypoints.Split(delimiterChars);
 
-                // The lock guards only this writer; the timer reads MiClase.MiVariable without it,
-                // so readers must tolerate the array being replaced between reads.
+                // The lock guards only this writer; the timer reads MiClase.PinzaTroceada without
+                // it, so readers must tolerate the array being replaced between reads.
                 lock (this)
                 {
                     // The whole array is replaced, never edited in place, so a reader holding the
                     // old reference sees a consistent set of tokens.
-                    MiClase.MiVariable = cadena;
+                    MiClase.PinzaTroceada = cadena;
                 }
             }
 
@@ -46,7 +46,7 @@ namespace EscribirCoord
             {
                 String mensaje = message.Serialize();
 
-                MiClase.MiVariable2 = mensaje;
+                MiClase.MensajeBienvenida = mensaje;
 
             }
 
@@ -93,14 +93,14 @@ namespace EscribirCoord
         /// Indices outside 2x20x10 throw IndexOutOfRangeException; callers must keep the action
         /// count below 20.
         /// </summary>
-        public static void SetValue(int pos1, int pos2, int pos3, int value)
+        public static void SetValue(int modo, int accion, int campo, int value)
         {
-            puntosxyz[pos1, pos2, pos3] = value;
+            puntosxyz[modo, accion, campo] = value;
         }
 
-        public static int GetValue(int pos1, int pos2, int pos3)
+        public static int GetValue(int modo, int accion, int campo)
         {
-            return puntosxyz[pos1, pos2, pos3];
+            return puntosxyz[modo, accion, campo];
         }
     }
 

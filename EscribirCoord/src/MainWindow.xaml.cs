@@ -111,7 +111,7 @@ namespace EscribirCoord
         private void lectura_Tick(object sender, EventArgs e)
         {
             // Nothing has arrived from the sensor yet.
-            if (MiClase.MiVariable == null)
+            if (MiClase.PinzaTroceada == null)
             {
                 return;
             }
@@ -120,24 +120,24 @@ namespace EscribirCoord
 
             // Token positions depend on splitting on spaces and dots; x, y and z for the left hand
             // sit at 1, 5 and 3.
-            coordxi.Text = MiClase.MiVariable[1];
-            coordyi.Text = MiClase.MiVariable[5];
-            coordzi.Text = MiClase.MiVariable[3];
-            quatwi.Text = MiClase.MiVariable[7];
-            quatxi.Text = MiClase.MiVariable[9];
-            quatyi.Text = MiClase.MiVariable[11];
-            quatzi.Text = MiClase.MiVariable[13];
+            coordxi.Text = MiClase.PinzaTroceada[1];
+            coordyi.Text = MiClase.PinzaTroceada[5];
+            coordzi.Text = MiClase.PinzaTroceada[3];
+            quatwi.Text = MiClase.PinzaTroceada[7];
+            quatxi.Text = MiClase.PinzaTroceada[9];
+            quatyi.Text = MiClase.PinzaTroceada[11];
+            quatzi.Text = MiClase.PinzaTroceada[13];
             // Left-hand click state: 0 released, 1 single pinch, 2 double pinch. A non-numeric
             // token throws FormatException.
-            manoizqclick = Int32.Parse(MiClase.MiVariable[15]);
+            manoizqclick = Int32.Parse(MiClase.PinzaTroceada[15]);
 
-            coordxd.Text = MiClase.MiVariable[16];
-            coordyd.Text = MiClase.MiVariable[20];
-            coordzd.Text = MiClase.MiVariable[18];
-            quatwd.Text = MiClase.MiVariable[22];
-            quatxd.Text = MiClase.MiVariable[24];
-            quatyd.Text = MiClase.MiVariable[26];
-            quatzd.Text = MiClase.MiVariable[28];
+            coordxd.Text = MiClase.PinzaTroceada[16];
+            coordyd.Text = MiClase.PinzaTroceada[20];
+            coordzd.Text = MiClase.PinzaTroceada[18];
+            quatwd.Text = MiClase.PinzaTroceada[22];
+            quatxd.Text = MiClase.PinzaTroceada[24];
+            quatyd.Text = MiClase.PinzaTroceada[26];
+            quatzd.Text = MiClase.PinzaTroceada[28];
 
 
             // Releasing the pinch re-arms the flag for the next action.
@@ -169,7 +169,7 @@ namespace EscribirCoord
 
             System.DateTime tiempo = System.DateTime.Now;
             // One copy of the tokens, so x, y and z come from the same message.
-            String[] tokens = MiClase.MiVariable;
+            String[] tokens = MiClase.PinzaTroceada;
 
             // Coordinates are parsed from the integer part only, because the split on '.' drops
             // the decimals.

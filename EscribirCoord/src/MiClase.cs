@@ -11,7 +11,7 @@ namespace EscribirCoord
         /// <summary>
         /// Latest pinch message tokens; null until the first message arrives.
         /// </summary>
-        public static String[] MiVariable;
-        public static String MiVariable2;
+        public static String[] PinzaTroceada;
+        public static String MensajeBienvenida;
     }
 }
